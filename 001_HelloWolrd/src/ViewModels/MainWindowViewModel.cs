@@ -1,0 +1,20 @@
+using Avalonia.Collections;
+using Avalonia.Controls;
+using Avalonia.Media;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using HelloWolrd.Views;
+using PluginInterface.Interfaces;
+using PluginInterface.Messages;
+
+namespace HelloWolrd.ViewModels
+{
+    public partial class MainWindowViewModel : ViewModelBase
+    {
+        [ObservableProperty]
+        private AvaloniaList<IPlugin> _plugins;
+
+        [ObservableProperty]
+        private IPlugin _selectedPlugin;
+    }
+}

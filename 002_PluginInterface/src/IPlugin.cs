@@ -1,0 +1,14 @@
+using CommunityToolkit.Mvvm.Messaging;
+using Avalonia.Controls;
+namespace PluginInterface;
+
+
+public interface IPlugin
+{
+    string Name { get;}
+    string Description { get; }
+    Guid Guid { get; }
+    Version Version { get; }
+
+    Window Factory(IMessenger localMessagenger,IMessenger globalMessager);
+}

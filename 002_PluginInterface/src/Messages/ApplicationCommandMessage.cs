@@ -1,0 +1,11 @@
+using CommunityToolkit.Mvvm.Messaging.Messages;
+
+namespace PluginInterface.Messages;
+
+public class ApplicationCommandMessage : ValueChangedMessage<ApplicationCommands>
+{
+    public ApplicationCommandMessage(ApplicationCommands value) : base(value)
+    {
+        
+    }
+}

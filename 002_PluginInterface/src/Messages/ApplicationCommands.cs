@@ -1,0 +1,8 @@
+namespace PluginInterface.Messages;
+
+public enum ApplicationCommands
+{
+    Shutdown,
+    PluginControlShow,
+    PluginControlHide
+}
