@@ -27,18 +27,18 @@ public class App : Application
         if (_inshutdown) return;
         switch (message.Value)
         {
-            case ApplicationCommands.Exit:
+            case ApplicationCommands.Shutdown:
                 if (ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime desktop)
                     return;
                 _inshutdown = true;
                 desktop.Shutdown();
                 break;
-            case ApplicationCommands.Show:
+            case ApplicationCommands.PluginControlShow:
                 if (ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime desktop1)
                     return;
                 desktop1.MainWindow.Show();
                 break;
-            case ApplicationCommands.Hide:
+            case ApplicationCommands.PluginControlHide:
                 if (ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime desktop2)
                     return;
                 desktop2.MainWindow.Hide();
@@ -49,7 +49,7 @@ public class App : Application
     private void DarkModeHandler(object recipient, DarkModeMessage message)
     {
         if (Styles[0] is Avalonia.Themes.Fluent.FluentTheme)
-            (Styles[0] as Avalonia.Themes.Fluent.FluentTheme).Mode = message.Value;
+            RequestedThemeVariant = message.Value;
     }
 
     public override void OnFrameworkInitializationCompleted()

@@ -17,6 +17,7 @@ using System.Threading.Tasks;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using HelloWolrd.PluginLoader;
 using PluginInterface.Messages;
@@ -24,7 +25,7 @@ using PluginInterface.ViewModels;
 
 namespace HelloWolrd.ViewModels;
 
-public class MainWindowViewModel : BaseViewModel
+public partial class MainWindowViewModel : BaseViewModel
 {
     /// <summary>
     /// Lives under the user's local application data and is created by the first scan if it is

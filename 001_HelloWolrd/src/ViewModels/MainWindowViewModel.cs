@@ -4,17 +4,12 @@ using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using HelloWolrd.Views;
-using PluginInterface.Interfaces;
+using PluginInterface.ViewModels;
 using PluginInterface.Messages;
 
 namespace HelloWolrd.ViewModels
 {
-    public partial class MainWindowViewModel : ViewModelBase
+    public partial class MainWindowViewModel : BaseViewModel
     {
-        [ObservableProperty]
-        private AvaloniaList<IPlugin> _plugins;
-
-        [ObservableProperty]
-        private IPlugin _selectedPlugin;
     }
 }

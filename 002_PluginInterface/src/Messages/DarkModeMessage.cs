@@ -1,11 +1,11 @@
-using Avalonia.Themes.Fluent;
+using Avalonia.Styling;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 
 namespace PluginInterface.Messages;
 
-public class DarkModeMessage : ValueChangedMessage<FluentThemeMode>
+public class DarkModeMessage : ValueChangedMessage<ThemeVariant>
 {
-    public DarkModeMessage(FluentThemeMode value) : base(value)
+    public DarkModeMessage(ThemeVariant value) : base(value)
     {
         
     }

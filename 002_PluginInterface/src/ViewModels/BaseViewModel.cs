@@ -14,7 +14,7 @@ namespace PluginInterface.ViewModels;
 public abstract partial class BaseViewModel : ObservableObject
 {
     [ObservableProperty]
-    protected FluentThemeMode mode;
+    protected ThemeVariant mode;
 
     public IMessenger Messenger { get; init; }
     public IMessenger UpperManagement { get; init; }
@@ -56,10 +56,10 @@ public abstract partial class BaseViewModel : ObservableObject
         switch (mode)
         {
             case "Dark":
-                UpperManagement.Send(new DarkModeMessage(FluentThemeMode.Dark));
+                UpperManagement.Send(new DarkModeMessage(ThemeVariant.Dark));
                 break;
             case "Light":
-                UpperManagement.Send(new DarkModeMessage(FluentThemeMode.Light));
+                UpperManagement.Send(new DarkModeMessage(ThemeVariant.Light));
                 break;
         }
     }
