@@ -68,4 +68,104 @@ public class PluginPanelTests
         Assert.Same(viewModel.Plugins, window.FindControl<ListBox>("pluginList")!.ItemsSource);
         Assert.True(Directory.Exists(PluginFolder));
     }
+
+    [AvaloniaFact]
+    public void ScanListsAPluginOnceUnderItsGuidAndVersion()
+    {
+        string installed = Install(1, "HelloPlugin.dll");
+        var viewModel = NewViewModel();
+
+        var plugin = Assert.Single(viewModel.Plugins);
+        Assert.Equal("Hello Plugin", plugin.Name);
+        Assert.Equal("Says hello and saves a line of text.", plugin.Description);
+        Assert.Equal(Path.Combine(PluginFolder, plugin.GUID + "_1.0.0.0.dll"), plugin.Path);
+        Assert.False(File.Exists(installed));
+
+        // A cancelled install dialog rescans and changes nothing.
+        AnswerFileOpen(viewModel, null);
+        viewModel.OpenFile(null!);
+        Assert.Same(plugin, Assert.Single(viewModel.Plugins));
+        Assert.Equal(new[] { plugin.Path }, Directory.GetFiles(PluginFolder));
+    }
+
+    [AvaloniaFact]
+    public void InstallCopiesTheChosenFileAndListsIt()
+    {
+        var viewModel = NewViewModel();
+        AnswerFileOpen(viewModel, ExamplePlugin(1));
+        viewModel.OpenFile(null!);
+
+        var plugin = Assert.Single(viewModel.Plugins);
+        Assert.Equal("Hello Plugin", plugin.Name);
+        Assert.True(File.Exists(plugin.Path));
+        Assert.True(File.Exists(ExamplePlugin(1)));
+    }
+
+    [AvaloniaFact]
+    public void RunOpensTheSelectedPluginsWindow()
+    {
+        Install(1, "HelloPlugin.dll");
+        var viewModel = NewViewModel();
+        Assert.False(viewModel.LaunchCommand.CanExecute(null));
+
+        viewModel.SelectedPlugin = viewModel.Plugins[0];
+        var opened = new List<Window>();
+        using (Window.WindowOpenedEvent.AddClassHandler<Window>((window, _) => opened.Add(window)))
+            viewModel.LaunchCommand.Execute(null);
+        Assert.Equal("Hello Plugin", Assert.Single(opened).Title);
+    }
+
+    [AvaloniaFact]
+    public void UninstallDeletesThePluginAtTheNextStart()
+    {
+        Install(1, "HelloPlugin.dll");
+        var viewModel = NewViewModel();
+        var plugin = viewModel.SelectedPlugin = viewModel.Plugins[0];
+
+        viewModel.DeleteFileCommand.Execute(null);
+        Assert.Empty(viewModel.Plugins);
+        viewModel.OnClose();
+        Assert.Equal(new[] { plugin.Path }, File.ReadAllLines(Path.Combine(PluginFolder, "toDelete.txt")));
+
+        Assert.Empty(NewViewModel().Plugins);
+        Assert.Empty(Directory.GetFiles(PluginFolder));
+    }
+
+    [AvaloniaFact]
+    public void AppAnswersThemeShowHideAndShutdownMessages()
+    {
+        var window = Desktop.MainWindow!;
+        var viewModel = (MainWindowViewModel)window.DataContext!;
+        window.Show();
+
+        viewModel.ChangeThemeCommand.Execute("Dark");
+        Assert.Equal(ThemeVariant.Dark, Application.Current!.ActualThemeVariant);
+        viewModel.ChangeThemeCommand.Execute("Light");
+        Assert.Equal(ThemeVariant.Light, Application.Current.ActualThemeVariant);
+
+        WeakReferenceMessenger.Default.Send(new ApplicationCommandMessage(ApplicationCommands.PluginControlHide));
+        Assert.False(window.IsVisible);
+        viewModel.SelectNewPluginCommand.Execute(null);
+        Assert.True(window.IsVisible);
+
+        bool exited = false;
+        Desktop.Exit += (_, _) => exited = true;
+        viewModel.ExitCommand.Execute(null);
+        Assert.True(exited);
+    }
+
+    [AvaloniaFact]
+    public void OlderVersionOfOneGuidLeavesTheListWhileEqualVersionsStay()
+    {
+        Install(1, "a.dll");
+        Install(1, "b.dll");
+        var viewModel = NewViewModel();
+        Assert.Equal(2, viewModel.Plugins.Count);
+
+        AnswerFileOpen(viewModel, ExamplePlugin(2));
+        viewModel.OpenFile(null!);
+        Assert.Equal(new Version(2, 0, 0, 0), Assert.Single(viewModel.Plugins).Version);
+        viewModel.OnClose();
+        Assert.Equal(2, File.ReadAllLines(Path.Combine(PluginFolder, "toDelete.txt")).Length);
+    }
 }
