@@ -43,10 +43,10 @@ public class PluginPanelTests
     // The example plugin, built by this project at version 1.0.0 and 2.0.0.
     static string ExamplePlugin(int version) => Path.Combine(AppContext.BaseDirectory, "plugin" + version, "HelloPlugin.dll");
 
-    static string Install(int version, string name)
+    static string Install(string name)
     {
         string path = Path.Combine(PluginFolder, name);
-        File.Copy(ExamplePlugin(version), path);
+        File.Copy(ExamplePlugin(1), path);
         return path;
     }
 
@@ -72,7 +72,7 @@ public class PluginPanelTests
     [AvaloniaFact]
     public void ScanListsAPluginOnceUnderItsGuidAndVersion()
     {
-        string installed = Install(1, "HelloPlugin.dll");
+        string installed = Install("HelloPlugin.dll");
         var viewModel = NewViewModel();
 
         var plugin = Assert.Single(viewModel.Plugins);
@@ -104,7 +104,7 @@ public class PluginPanelTests
     [AvaloniaFact]
     public void RunOpensTheSelectedPluginsWindow()
     {
-        Install(1, "HelloPlugin.dll");
+        Install("HelloPlugin.dll");
         var viewModel = NewViewModel();
         Assert.False(viewModel.LaunchCommand.CanExecute(null));
 
@@ -118,7 +118,7 @@ public class PluginPanelTests
     [AvaloniaFact]
     public void UninstallDeletesThePluginAtTheNextStart()
     {
-        Install(1, "HelloPlugin.dll");
+        Install("HelloPlugin.dll");
         var viewModel = NewViewModel();
         var plugin = viewModel.SelectedPlugin = viewModel.Plugins[0];
 
@@ -157,8 +157,8 @@ public class PluginPanelTests
     [AvaloniaFact]
     public void OlderVersionOfOneGuidLeavesTheListWhileEqualVersionsStay()
     {
-        Install(1, "a.dll");
-        Install(1, "b.dll");
+        Install("a.dll");
+        Install("b.dll");
         var viewModel = NewViewModel();
         Assert.Equal(2, viewModel.Plugins.Count);
 
