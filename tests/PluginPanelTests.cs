@@ -9,6 +9,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using HelloWolrd.ViewModels;
 using HelloWolrd.Views;
 using PluginInterface.Messages;
+using PluginInterface.ViewModels;
 using Xunit;
 
 [assembly: AvaloniaTestApplication(typeof(HelloWolrd.Tests.TestApp))]
@@ -112,7 +113,12 @@ public class PluginPanelTests
         var opened = new List<Window>();
         using (Window.WindowOpenedEvent.AddClassHandler<Window>((window, _) => opened.Add(window)))
             viewModel.LaunchCommand.Execute(null);
-        Assert.Equal("Hello Plugin", Assert.Single(opened).Title);
+        var pluginWindow = Assert.Single(opened);
+        Assert.Equal("Hello Plugin", pluginWindow.Title);
+
+        // The plugin's messages to the program reach the App.
+        ((BaseViewModel)pluginWindow.DataContext!).ChangeThemeCommand.Execute("Dark");
+        Assert.Equal(ThemeVariant.Dark, Application.Current!.ActualThemeVariant);
     }
 
     [AvaloniaFact]

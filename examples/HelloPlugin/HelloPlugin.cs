@@ -23,14 +23,14 @@ public class HelloPlugin : IPlugin
 
     public Window Factory(IMessenger localMessagenger, IMessenger globalMessager)
     {
-        var viewModel = new HelloViewModel { UpperManagement = localMessagenger, Messenger = globalMessager };
+        var viewModel = new HelloViewModel { UpperManagement = globalMessager, Messenger = localMessagenger };
         return new BaseWindow
         {
             Title = Name,
             Width = 420,
             Height = 100,
-            UpperManagement = localMessagenger,
-            Messenger = globalMessager,
+            UpperManagement = globalMessager,
+            Messenger = localMessagenger,
             DataContext = viewModel,
             Content = new StackPanel
             {

@@ -112,9 +112,9 @@ public partial class MainWindowViewModel : BaseViewModel
     {
         if (CanExecuteLaunch(null))
         {
-            // Each launch gets UpperManagement as the local messenger and a new
-            // WeakReferenceMessenger as the global one.
-            SelectedPlugin!.createNew(UpperManagement, new CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger()).Show();
+            // Each launch gets a new WeakReferenceMessenger as the local messenger and
+            // UpperManagement as the global one.
+            SelectedPlugin!.createNew(new CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger(), UpperManagement).Show();
             DeleteFileCommand.NotifyCanExecuteChanged();
         }
     }
