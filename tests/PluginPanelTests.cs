@@ -119,6 +119,18 @@ public class PluginPanelTests
         // The plugin's messages to the program reach the App.
         ((BaseViewModel)pluginWindow.DataContext!).ChangeThemeCommand.Execute("Dark");
         Assert.Equal(ThemeVariant.Dark, Application.Current!.ActualThemeVariant);
+
+        // Run also works while the load context of the scan is not yet collected.
+        var loaded = new List<Assembly>();
+        AssemblyLoadEventHandler keep = (_, e) => loaded.Add(e.LoadedAssembly);
+        AppDomain.CurrentDomain.AssemblyLoad += keep;
+        viewModel = NewViewModel();
+        AppDomain.CurrentDomain.AssemblyLoad -= keep;
+        viewModel.SelectedPlugin = viewModel.Plugins[0];
+        using (Window.WindowOpenedEvent.AddClassHandler<Window>((window, _) => opened.Add(window)))
+            viewModel.LaunchCommand.Execute(null);
+        Assert.Equal(2, opened.Count);
+        GC.KeepAlive(loaded);
     }
 
     [AvaloniaFact]

@@ -2,7 +2,7 @@
  * Describes one module library. The constructor loads it in its own PluginLoadContext, reads name,
  * description, GUID and version from its single IPlugin type, then requests unloading and drops
  * the instance. Normalize renames the file after its GUID and version, and createNew loads the
- * module again once the earlier context is gone and asks it for a window.
+ * module again when no instance is held and asks it for a window.
  */
 using System;
 using System.IO;
@@ -19,7 +19,7 @@ public class PluginItem
 
     /// <summary>
     /// Tracks the last load context without keeping it alive; createNew reloads when it is no
-    /// longer alive.
+    /// longer alive or no instance is held.
     /// </summary>
     private WeakReference? _pluginWeakReference;
 
@@ -87,7 +87,7 @@ public class PluginItem
     {
         Window? window = null;
         
-        if (!_pluginWeakReference!.IsAlive)
+        if (_plugin == null || !_pluginWeakReference!.IsAlive)
         {
             loadPlugin();
         }
