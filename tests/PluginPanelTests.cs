@@ -8,6 +8,7 @@ using Avalonia.Styling;
 using CommunityToolkit.Mvvm.Messaging;
 using HelloWolrd.ViewModels;
 using HelloWolrd.Views;
+using PluginInterface;
 using PluginInterface.Messages;
 using PluginInterface.ViewModels;
 using Xunit;
@@ -74,6 +75,9 @@ public class PluginPanelTests
     public void ScanListsAPluginOnceUnderItsGuidAndVersion()
     {
         string installed = Install("HelloPlugin.dll");
+        // A library that holds no plugin, such as a plugin's dependency, is left out.
+        string dependency = Path.Combine(PluginFolder, "PluginInterface.dll");
+        File.Copy(typeof(IPlugin).Assembly.Location, dependency);
         var viewModel = NewViewModel();
 
         var plugin = Assert.Single(viewModel.Plugins);
@@ -86,7 +90,7 @@ public class PluginPanelTests
         AnswerFileOpen(viewModel, null);
         viewModel.OpenFile(null!);
         Assert.Same(plugin, Assert.Single(viewModel.Plugins));
-        Assert.Equal(new[] { plugin.Path }, Directory.GetFiles(PluginFolder));
+        Assert.Equal(new[] { plugin.Path, dependency }.Order(), Directory.GetFiles(PluginFolder).Order());
     }
 
     [AvaloniaFact]
@@ -141,6 +145,10 @@ public class PluginPanelTests
         var plugin = viewModel.SelectedPlugin = viewModel.Plugins[0];
 
         viewModel.DeleteFileCommand.Execute(null);
+        Assert.Empty(viewModel.Plugins);
+        // A rescan, here after a cancelled install, does not list it again.
+        AnswerFileOpen(viewModel, null);
+        viewModel.OpenFile(null!);
         Assert.Empty(viewModel.Plugins);
         viewModel.OnClose();
         Assert.Equal(new[] { plugin.Path }, File.ReadAllLines(Path.Combine(PluginFolder, "toDelete.txt")));

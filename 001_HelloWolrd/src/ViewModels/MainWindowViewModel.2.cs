@@ -79,14 +79,18 @@ public partial class MainWindowViewModel : BaseViewModel
         String[] pluginPaths = Directory.GetFiles(pluginFolder, "*.dll");
         foreach (String plugin in pluginPaths)
         {
-            // Paths already in the list are skipped. Because Normalize renames a file to its
-            // GUID_Version.dll name, a later rescan finds that new path and does not load it
-            // again.
-            if (Plugins.Count(p => p.Path == plugin) == 0)
+            // Paths already in the list or queued for deletion are skipped. Because Normalize
+            // renames a file to its GUID_Version.dll name, a later rescan finds that new path and
+            // does not load it again. A library that holds no module is skipped too.
+            if (Plugins.Count(p => p.Path == plugin) == 0 && toDeleteList.Count(p => p.Path == plugin) == 0)
             {
-                PluginItem pluginItem = new PluginItem(plugin);
-                pluginItem.Normalize();
-                Plugins.Add(pluginItem);
+                try
+                {
+                    PluginItem pluginItem = new PluginItem(plugin);
+                    pluginItem.Normalize();
+                    Plugins.Add(pluginItem);
+                }
+                catch (Exception e) { }
             }
         }
         // The query is copied with ToList because items are removed from Plugins inside the loop.
