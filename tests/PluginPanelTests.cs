@@ -104,6 +104,11 @@ public class PluginPanelTests
         Assert.Equal("Hello Plugin", plugin.Name);
         Assert.True(File.Exists(plugin.Path));
         Assert.True(File.Exists(ExamplePlugin(1)));
+
+        // The same file chosen again, while a copy of its name is in the folder.
+        viewModel.OpenFile(null!);
+        viewModel.OpenFile(null!);
+        Assert.All(viewModel.Plugins, p => Assert.Equal("Hello Plugin", p.Name));
     }
 
     [AvaloniaFact]

@@ -136,9 +136,8 @@ public partial class MainWindowViewModel : BaseViewModel
         {
             foreach (String filename in filenames) {
                 string target = Path.Combine(pluginFolder, Path.GetFileName(filename));
-                // File.Copy does not overwrite, so importing a file whose name already exists in
-                // the folder throws.
-                File.Copy(filename, target);
+                // A file of the same name already in the folder is overwritten.
+                File.Copy(filename, target, true);
             }
         }
 
