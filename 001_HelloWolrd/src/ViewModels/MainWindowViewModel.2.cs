@@ -64,14 +64,14 @@ public partial class MainWindowViewModel : BaseViewModel
 
         try
         {
-            // The list file is deleted before the files it names; any exception ends this step
-            // silently and the scan goes on.
+            // The list file is deleted after the files it names; any exception ends this step
+            // silently, keeps the list for the next start, and the scan goes on.
             if (File.Exists(deleteFile))
             {
                 string[] files = File.ReadAllLines(deleteFile);
-                File.Delete(deleteFile);
                 foreach (string file in files)
                     File.Delete(file);
+                File.Delete(deleteFile);
             }
         }
         catch (Exception e) { }
