@@ -155,7 +155,11 @@ public class PluginPanelTests
         AnswerFileOpen(viewModel, null);
         viewModel.OpenFile(null!);
         Assert.Empty(viewModel.Plugins);
-        viewModel.OnClose();
+        // Closing the panel, as a window manager may, writes the queue.
+        var window = Desktop.MainWindow!;
+        window.DataContext = viewModel;
+        window.Show();
+        window.Close();
         Assert.Equal(new[] { plugin.Path }, File.ReadAllLines(Path.Combine(PluginFolder, "toDelete.txt")));
 
         Assert.Empty(NewViewModel().Plugins);

@@ -34,7 +34,9 @@ public class App : Application
                 desktop.Shutdown();
                 break;
             case ApplicationCommands.PluginControlShow:
-                if (ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime desktop1)
+                // The panel itself, as a BaseWindow, sends this when it closes; a closed window has no
+                // PlatformImpl and is not shown again.
+                if (ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime desktop1 || desktop1.MainWindow.PlatformImpl == null)
                     return;
                 desktop1.MainWindow.Show();
                 break;
