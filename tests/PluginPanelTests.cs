@@ -109,6 +109,12 @@ public class PluginPanelTests
         viewModel.OpenFile(null!);
         viewModel.OpenFile(null!);
         Assert.All(viewModel.Plugins, p => Assert.Equal("Hello Plugin", p.Name));
+
+        // A file chosen in the plugin folder itself stays as it is.
+        viewModel.Messenger.Unregister<FileOpenMessage>(viewModel);
+        AnswerFileOpen(viewModel, plugin.Path);
+        viewModel.OpenFile(null!);
+        Assert.True(File.Exists(plugin.Path));
     }
 
     [AvaloniaFact]

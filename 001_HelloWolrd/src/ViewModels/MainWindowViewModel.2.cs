@@ -136,8 +136,13 @@ public partial class MainWindowViewModel : BaseViewModel
         {
             foreach (String filename in filenames) {
                 string target = Path.Combine(pluginFolder, Path.GetFileName(filename));
-                // A file of the same name already in the folder is overwritten.
-                File.Copy(filename, target, true);
+                // A file of the same name already in the folder is overwritten; one that cannot be,
+                // such as the chosen file itself, is left as it is.
+                try
+                {
+                    File.Copy(filename, target, true);
+                }
+                catch (IOException e) { }
             }
         }
 
