@@ -10,5 +10,5 @@ public interface IPlugin
     Guid Guid { get; }
     Version Version { get; }
 
-    Window Factory(IMessenger localMessagenger,IMessenger globalMessager);
+    Window Factory(IMessenger localMessenger,IMessenger globalMessenger);
 }

@@ -21,16 +21,16 @@ public class HelloPlugin : IPlugin
     public Guid Guid => new Guid("482d87c6-ff1b-43a5-8870-1160a3e9527d");
     public Version Version => typeof(HelloPlugin).Assembly.GetName().Version!;
 
-    public Window Factory(IMessenger localMessagenger, IMessenger globalMessager)
+    public Window Factory(IMessenger localMessenger, IMessenger globalMessenger)
     {
-        var viewModel = new HelloViewModel { UpperManagement = globalMessager, Messenger = localMessagenger };
+        var viewModel = new HelloViewModel { UpperManagement = globalMessenger, Messenger = localMessenger };
         return new BaseWindow
         {
             Title = Name,
             Width = 420,
             Height = 100,
-            UpperManagement = globalMessager,
-            Messenger = localMessagenger,
+            UpperManagement = globalMessenger,
+            Messenger = localMessenger,
             DataContext = viewModel,
             Content = new StackPanel
             {

@@ -83,7 +83,7 @@ public class PluginItem
 
     }
 
-    public Window? createNew(IMessenger localMessagenger, IMessenger globalMessager)
+    public Window? createNew(IMessenger localMessenger, IMessenger globalMessenger)
     {
         Window? window = null;
         
@@ -94,7 +94,7 @@ public class PluginItem
         // Returns null when no module instance is held.
         if (_plugin != null)
         {
-            window = _plugin.Factory(localMessagenger, globalMessager);
+            window = _plugin.Factory(localMessenger, globalMessenger);
         }
 
         return window;
