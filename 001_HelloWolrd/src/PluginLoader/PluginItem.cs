@@ -32,7 +32,7 @@ public class PluginItem
 
     public bool Normalize()
     {
-        bool suceeded = true;
+        bool succeeded = true;
         try
         {
             string target = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path)!, GUID + "_" + Version + ".dll");
@@ -45,10 +45,10 @@ public class PluginItem
         }
         catch 
         {
-            suceeded = false;
+            succeeded = false;
         }
 
-        return suceeded;
+        return succeeded;
     }
     
     public PluginItem(String path)
