@@ -175,6 +175,6 @@ public partial class MainWindowViewModel : BaseViewModel
         String[] deleted = (from p in toDeleteList select p.Path).ToArray();
 
         if (deleted.Length>0)
-            File.AppendAllLines(Path.Combine(pluginFolder,"toDelete.txt"), deleted);
+            File.AppendAllLines(deleteFile, deleted);
     }
 }
