@@ -118,7 +118,7 @@ public partial class MainWindowViewModel : BaseViewModel
         {
             // Each launch gets a new WeakReferenceMessenger as the local messenger and
             // UpperManagement as the global one.
-            SelectedPlugin!.createNew(new CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger(), UpperManagement).Show();
+            SelectedPlugin!.createNew(new WeakReferenceMessenger(), UpperManagement).Show();
             DeleteFileCommand.NotifyCanExecuteChanged();
         }
     }
